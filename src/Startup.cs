@@ -51,7 +51,7 @@ namespace ShareService
             services.AddSingleton<IPrometheusMetrics, PrometheusMetrics>();
             services.AddSingleton<IEmailSender, EmailSender>();
 
-            services.AddMvc().AddJsonOptions(options => options.SerializerSettings.ReferenceLoopHandling = ReferenceLoopHandling.Ignore)
+            services.AddMvc(options => options.EnableEndpointRouting = false).AddNewtonsoftJson(options => options.SerializerSettings.ReferenceLoopHandling = ReferenceLoopHandling.Ignore)
                              .SetCompatibilityVersion(CompatibilityVersion.Version_2_2); 
 
             // "Bearer" is both the scheme name and the default scheme, so [Authorize] validates
