@@ -10,7 +10,7 @@ export SSL_CERT_DIR="$HOME/.aspnet/dev-certs/trust:/usr/lib/ssl/certs"
 dotnet build stubs/StandIn > /dev/null
 (cd stubs/StandIn && exec dotnet bin/Debug/net10.0/StandIn.dll) &
 STANDIN=$!
-trap 'kill $STANDIN' EXIT
+trap 'kill $STANDIN 2> /dev/null' EXIT
 until curl -skf https://localhost:5001/hc/ping > /dev/null; do
     kill -0 $STANDIN
     sleep 1
