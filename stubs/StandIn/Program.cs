@@ -49,6 +49,8 @@ app.MapPost("/connect/token", async (HttpRequest request) =>
 
 app.MapPost("/api/email", (Mail mail) =>
 {
+    if (string.IsNullOrEmpty(mail.EmailTo))
+        return Results.BadRequest(new { error = "no recipient" });
     var attachments = mail.Attachments.Select(a => $"{a.Name} ({a.MediaType}, {a.Value.Length} bytes)");
     Console.WriteLine($"mail to {mail.EmailTo} ({mail.Name}), subject \"{mail.Subject}\", body {mail.Html.Length} chars, attachments: {string.Join(", ", attachments)}");
     return Results.Ok();
