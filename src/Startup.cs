@@ -48,7 +48,7 @@ namespace ShareService
         // This method gets called by the runtime. Use this method to add services to the container.
         public void ConfigureServices(IServiceCollection services)
         {
-            services.AddSingleton<IPrometheusMetrics, PrometheusMetrics>();
+            services.AddSingleton<IPrometheusMetrics>(new PrometheusMetrics());
             services.AddSingleton<IEmailSender, EmailSender>();
 
             services.AddMvc(options => options.EnableEndpointRouting = false).AddNewtonsoftJson(options => options.SerializerSettings.ReferenceLoopHandling = ReferenceLoopHandling.Ignore)

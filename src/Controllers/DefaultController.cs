@@ -56,7 +56,7 @@ namespace ShareService.Controllers
         public async Task<ActionResult<string>> LoginAsync([FromBody] UserCredentials user)
         {
             // Any failure, including bad credentials and an unreachable Authority, is turned into
-            // the same error string with status 200.
+            // the same error string with status 401.
             try
             {
                 LoginDiscovery loginDiscovery = new LoginDiscovery(_authSettings.Authority, "CLIENT_ID_PLACEHOLDER", "CLIENT_SECRET_PLACEHOLDER");
@@ -66,7 +66,7 @@ namespace ShareService.Controllers
             }
             catch (Exception)
             {
-                return "Ошибка авторизации";
+                return Unauthorized("Ошибка авторизации");
             }
             
         }
@@ -105,11 +105,11 @@ namespace ShareService.Controllers
             }
             catch(Exception ex)
             {
-                // On failure the full exception text, including the stack trace, is returned to
-                // the client with status 200.
+                // On failure the exception message, without the stack trace, is returned to the
+                // client with status 500.
                 Console.WriteLine(ex.ToString());
                 _metrics.EmailFailtInc();
-                return ex.ToString();
+                return StatusCode(500, ex.Message);
             }    
         }
     }

@@ -15,8 +15,8 @@ namespace ShareService.Services
         }
 
         /// <summary>
-        /// Exceptions are written to the console and swallowed; the response keeps whatever status
-        /// and body were already set, typically 200 with an empty body.
+        /// Exceptions are written to the console and answered with status 500 and an empty body,
+        /// unless the response has already started.
         /// </summary>
         public async Task InvokeAsync(HttpContext context)
         {
@@ -27,6 +27,8 @@ namespace ShareService.Services
             catch(Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                if (!context.Response.HasStarted)
+                    context.Response.StatusCode = StatusCodes.Status500InternalServerError;
             }
         }
     }

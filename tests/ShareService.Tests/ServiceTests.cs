@@ -80,7 +80,7 @@ namespace ShareService.Tests
         }
 
         [Fact]
-        public async Task Ping_ExceptionIsWrittenToConsoleAndSwallowed()
+        public async Task Ping_ExceptionIsWrittenToConsoleAndGives500()
         {
             var console = new StringWriter();
             var stdout = Console.Out;
@@ -88,7 +88,7 @@ namespace ShareService.Tests
             try
             {
                 var response = await _client.GetAsync("/api/ping/x");
-                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
                 Assert.Equal("", await response.Content.ReadAsStringAsync());
             }
             finally
@@ -120,7 +120,7 @@ namespace ShareService.Tests
         }
 
         [Fact]
-        public async Task NotifyUnreachable_PostGivesExceptionText_HealthIsUnhealthy()
+        public async Task NotifyUnreachable_PostGives500WithMessage_HealthIsUnhealthy()
         {
             using var factory = new ServiceFactory(new() { ["LinkConfiguration:NotifyService:0"] = "https://localhost:1" });
             var client = factory.CreateClient();
@@ -128,9 +128,10 @@ namespace ShareService.Tests
             {
                 var fails = await MetricAsync(client, "share_email_fail");
 
-                var text = await (await PostAsync(client, await LoginAsync("alice-pass"))).Content.ReadAsStringAsync();
+                var response = await PostAsync(client, await LoginAsync("alice-pass"));
 
-                Assert.StartsWith("System.Exception", text);
+                Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+                Assert.Equal("No notify service accepted the message: https://localhost:1", await response.Content.ReadAsStringAsync());
                 Assert.Equal(fails + 1, await MetricAsync(client, "share_email_fail"));
                 var notify = (await HealthEntriesAsync(client)).GetProperty("Notify: https://localhost:1");
                 Assert.Equal("Unhealthy", notify.GetProperty("status").GetString());
