@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
 using Sector.Login;
@@ -109,7 +110,7 @@ namespace ShareService.Controllers
                 // client with status 500.
                 Console.WriteLine(ex.ToString());
                 _metrics.EmailFailtInc();
-                return StatusCode(500, ex.Message);
+                return StatusCode(StatusCodes.Status500InternalServerError, ex.Message);
             }    
         }
     }
