@@ -102,7 +102,7 @@ namespace ShareService.Controllers
                 _metrics.EmailToSupportInc();
                 _metrics.EmailToUserInc();
 
-                return await Task.FromResult("hello");
+                return "hello";
             }
             catch(Exception ex)
             {
