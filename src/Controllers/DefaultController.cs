@@ -109,7 +109,7 @@ namespace ShareService.Controllers
                 // On failure the exception message, without the stack trace, is returned to the
                 // client with status 500.
                 Console.WriteLine(ex.ToString());
-                _metrics.EmailFailtInc();
+                _metrics.EmailFailInc();
                 return StatusCode(StatusCodes.Status500InternalServerError, ex.Message);
             }    
         }

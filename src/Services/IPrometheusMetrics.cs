@@ -9,6 +9,6 @@ namespace ShareService.Services
 
         void EmailToSupportInc();
 
-        void EmailFailtInc();
+        void EmailFailInc();
     }
 }

@@ -33,7 +33,7 @@ namespace ShareService.Services
             EmailToSupportSuccess.Inc();
         }
 
-        public void EmailFailtInc()
+        public void EmailFailInc()
         {
             EmailFail.Inc();
         }
