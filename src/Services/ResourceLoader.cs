@@ -18,13 +18,10 @@ namespace ShareService.Services
             if (stream == null)
                 throw new Exception($"Не удалось найти шаблон: {templateName}");
 
-            StringBuilder sb = new StringBuilder();
             using (StreamReader sr = new StreamReader(stream, Encoding.GetEncoding("UTF-8")))
             {
-                sb.Append(sr.ReadToEnd());
+                return sr.ReadToEnd();
             }
-
-            return sb.ToString();
         }
     }
 }
